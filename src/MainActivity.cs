@@ -314,20 +314,4 @@ namespace SimpleNotes
             }
         }
     }
-
-    public class _SuccessResp
-    {
-        [System.Text.Json.Serialization.JsonPropertyName("success")]
-        public bool Success { get; set; }
-    }
-
-    public class _NotesResponse
-    {
-        [System.Text.Json.Serialization.JsonPropertyName("success")]
-        public bool Success { get; set; }
-
-        [System.Text.Json.Serialization.JsonPropertyName("notes")]
-        public List<Note> Notes { get; set; } = new List<Note>();
-
-    }
 }

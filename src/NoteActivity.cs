@@ -147,27 +147,4 @@ namespace SimpleNotes
 
         Func<Task>? Save;
     }
-    /// <summary>
-    /// Note defaults to an empty Note when the reply has no "note" field.
-    /// </summary>
-    public class _NoteResponse
-    {
-        [System.Text.Json.Serialization.JsonPropertyName("success")]
-        public bool Success { get; set; }
-
-        [System.Text.Json.Serialization.JsonPropertyName("note")]
-        public Note Note { get; set; } = new Note();
-
-    }
-    public class Note
-    {
-        [System.Text.Json.Serialization.JsonPropertyName("id")]
-        public long Id { get; set; }
-
-        [System.Text.Json.Serialization.JsonPropertyName("title")]
-        public string Title { get; set; } = "";
-
-        [System.Text.Json.Serialization.JsonPropertyName("body")]
-        public string Body { get; set; } = "";
-    }
 }

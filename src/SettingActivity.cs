@@ -20,7 +20,7 @@ namespace SimpleNotes {
             DynamicColors.ApplyToActivityIfAvailable(this);
             SetContentView(Resource.Layout.settings_activity);
 
-            SetSupportActionBar(FindViewById<Toolbar>(Resource.Id.toolbar));
+            SetSupportActionBar(FindViewById<AndroidX.AppCompat.Widget.Toolbar>(Resource.Id.toolbar));
 
             var settings_endpoint = FindViewById<TextInputEditText>(Resource.Id.settings_endpoint);
             var settings_username = FindViewById<TextInputEditText>(Resource.Id.settings_username);
