@@ -192,8 +192,6 @@ namespace Android.Views
             Children.Add(child);
         }
 
-        public void RemoveAllViews() => Children.Clear();
-
         internal override IEnumerable<View> Descendants() => base.Descendants().Concat(Children.SelectMany(c => c.Descendants()));
     }
 }

@@ -65,7 +65,7 @@ namespace AndroidX.RecyclerView.Widget
 
         public void SetAdapter(Adapter? adapter)
         {
-            RemoveAllViews();
+            Children.Clear();
             for (int position = 0; position < (adapter?.ItemCount ?? 0); position++)
             {
                 var holder = adapter!.OnCreateViewHolder(this, 0);

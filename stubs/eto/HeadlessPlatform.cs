@@ -36,7 +36,6 @@ namespace SimpleNotes.Headless
     {
         static readonly BlockingCollection<Action> queue = new();
         static readonly List<Window> windows = new();
-        static Thread uiThread;
         static bool quit;
         static string answer;
         readonly Dictionary<string, object> values = new();
@@ -65,17 +64,12 @@ namespace SimpleNotes.Headless
             switch (name)
             {
                 case "Run":
-                    uiThread = Thread.CurrentThread;
                     new Thread(ReadCommands) { IsBackground = true }.Start();
                     Callback<Application.ICallback>(Widget).OnInitialized((Application)Widget, EventArgs.Empty);
                     Loop(() => false);
                     break;
                 case "Quit": quit = true; break;
                 case "AsyncInvoke": queue.Add((Action)args[0]); break;
-                case "Invoke":
-                    if (Thread.CurrentThread == uiThread) ((Action)args[0])();
-                    else { var done = new ManualResetEventSlim(); queue.Add(() => { ((Action)args[0])(); done.Set(); }); done.Wait(); }
-                    break;
                 case "Show": Open((Window)Widget); break;
                 case "ShowModal":
                     var dialog = (Window)Widget;
@@ -88,13 +82,12 @@ namespace SimpleNotes.Headless
                     break;
                 case "ShowDialog":
                     Console.WriteLine(method.DeclaringType == typeof(MessageBox.IHandler)
-                        ? $"[message] {values["Text"]}"
+                        ? $"[message] {Value("Text")}"
                         : $"[about] {Value("ProgramName")} {Value("Version")}: {Value("ProgramDescription")} {Value("Website")}");
                     answer = null;
                     Loop(() => answer != null);
                     return Enum.TryParse<DialogResult>(answer, true, out var result) ? result : DialogResult.None;
                 case "SetData": values["data " + args[1]] = args[0]; break;
-                case "GetData": return values.GetValueOrDefault("data " + args[0]);
                 case "DoDragDrop":
                     foreach (var (key, data) in ((Handler)((DataObject)args[0]).Handler).values.Where(v => v.Key.StartsWith("data ")))
                         Console.WriteLine($"[drag] {key[5..]}: {Encoding.UTF8.GetString((byte[])data)}");
