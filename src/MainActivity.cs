@@ -142,7 +142,16 @@ namespace SimpleNotes
                                     {
                                         var http = new HttpRequestMessage(HttpMethod.Delete, $"{endpoint}/api/note?id={e}");
                                         http.Headers.Add("Authorization", "Basic " + Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(username + ":" + password)));
-                                        var response = await Client.SendAsync(http);
+                                        HttpResponseMessage response;
+                                        try
+                                        {
+                                            response = await Client.SendAsync(http);
+                                        }
+                                        catch (Exception ex) when (ex is HttpRequestException or TaskCanceledException)
+                                        {
+                                            // The server could not be reached, so nothing was deleted.
+                                            return;
+                                        }
                                         if (response.IsSuccessStatusCode)
                                         {
                                             _SuccessResp? info = await response.Content.ReadFromJsonAsync<_SuccessResp>();
@@ -198,10 +207,17 @@ namespace SimpleNotes
 
             fItems = items;
 
-            // The spinner is cleared once items has finished, whether or not anything was fetched.
+            // The spinner is cleared once items has finished, whether or not anything was fetched
+            // or the server could be reached.
             swipeRefreshLayout.Refresh += async (sender, e) =>
             {
-                await items();
+                try
+                {
+                    await items();
+                }
+                catch (Exception ex) when (ex is HttpRequestException or TaskCanceledException)
+                {
+                }
                 this.RunOnUiThread(() =>
                 {
                     swipeRefreshLayout.Refreshing = false;

@@ -90,85 +90,96 @@ namespace SimpleNotes
             Task.Run(() => GetNotes()).ConfigureAwait(false);
         }
 
+        // One permit, so overlapping loads run one at a time and each clear is followed by its
+        // own notes, not by another load's as well.
+        private readonly System.Threading.SemaphoreSlim loading = new System.Threading.SemaphoreSlim(1, 1);
         private async Task GetNotes()
         {
-            await Eto.Forms.Application.Instance.InvokeAsync(() =>
+            await loading.WaitAsync();
+            try
             {
-                layout.Items.Clear();
-            });
-            PreferenceFile pref = PreferenceFile.GetPreferences();
-            if (!pref.HasValue) return;
-            HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, pref.ServerUrl.TrimEnd('/') + "/api/note");
-            request.Headers.Add("Authorization", "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(pref.Username + ":" + pref.Password)));
-            var x = await Client.SendAsync(request);
-            if (x.IsSuccessStatusCode)
-            {
-                var cont = await x.Content.ReadAsStringAsync();
-                var notes = Newtonsoft.Json.JsonConvert.DeserializeObject<_NotesResponse>(cont);
-                if (notes != null && notes.Success)
+                await Eto.Forms.Application.Instance.InvokeAsync(() =>
                 {
-                    await Eto.Forms.Application.Instance.InvokeAsync(() =>
+                    layout.Items.Clear();
+                });
+                PreferenceFile pref = PreferenceFile.GetPreferences();
+                if (!pref.HasValue) return;
+                HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, pref.ServerUrl.TrimEnd('/') + "/api/note");
+                request.Headers.Add("Authorization", "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(pref.Username + ":" + pref.Password)));
+                var x = await Client.SendAsync(request);
+                if (x.IsSuccessStatusCode)
+                {
+                    var cont = await x.Content.ReadAsStringAsync();
+                    var notes = Newtonsoft.Json.JsonConvert.DeserializeObject<_NotesResponse>(cont);
+                    if (notes != null && notes.Success)
                     {
-                        foreach (var note in notes.Notes)
+                        await Eto.Forms.Application.Instance.InvokeAsync(() =>
                         {
-                            var dyn = new Eto.Forms.DynamicLayout();
-                            dyn.BeginVertical();
-                            dyn.BeginHorizontal();
-                            var btn = new Eto.Forms.LinkButton();
-                            bool down = false;
-                            btn.MouseDown += (sender, e) =>
+                            foreach (var note in notes.Notes)
                             {
-                                down = true;
-                            };
-                            btn.MouseUp += (sender, e) =>
-                            {
-                                down = false;
-                            };
-                            btn.MouseMove += (sender, e) =>
-                            {
-                                if (down)
+                                var dyn = new Eto.Forms.DynamicLayout();
+                                dyn.BeginVertical();
+                                dyn.BeginHorizontal();
+                                var btn = new Eto.Forms.LinkButton();
+                                bool down = false;
+                                btn.MouseDown += (sender, e) =>
+                                {
+                                    down = true;
+                                };
+                                btn.MouseUp += (sender, e) =>
                                 {
                                     down = false;
-                                    var dataObject = new Eto.Forms.DataObject();
-                                    var body = note.Body;
-                                    if (string.IsNullOrWhiteSpace(body)) return;
-                                    dataObject.SetData(System.Text.Encoding.UTF8.GetBytes(body), "text/plain");
-                                    this.DoDragDrop(dataObject, Eto.Forms.DragEffects.Copy);
-                                }
-                            };
-                            btn.Click += (sender, e) =>
-                            {
-                                using (NoteEditor editor = new NoteEditor(note.Title, note.Id))
+                                };
+                                btn.MouseMove += (sender, e) =>
                                 {
-                                    editor.ShowModal(this);
-                                }
-                                Task.Run(() => GetNotes()).ConfigureAwait(false);
-                            };
-                            btn.Text = note.Title;
-                            dyn.Add(btn, true, false);
-                            var dyn2 = dyn;
-                            dyn2.Add(new Button((sender, e) =>
-                            {
-                                if (MessageBox.Show("Delete Note " + note.Title + "?", MessageBoxButtons.YesNo, MessageBoxType.Question, MessageBoxDefaultButton.No) == DialogResult.Yes)
-                                {
-                                    Task.Run(async () =>
+                                    if (down)
                                     {
-                                        HttpRequestMessage request2 = new HttpRequestMessage(HttpMethod.Delete, string.Format("{0}/api/note?id={1}", pref.ServerUrl.TrimEnd('/'), note.Id));
-                                        request2.Headers.Add("Authorization", "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(pref.Username + ":" + pref.Password)));
-                                        var response2 = await Client.SendAsync(request2);
-                                        response2.Dispose();
-                                        await GetNotes();
-                                    }).ConfigureAwait(false);
-                                }
-                            })
-                            { Text = "Delete" });
-                            dyn.EndHorizontal();
-                            dyn.EndVertical();
-                            var item = new StackLayoutItem { HorizontalAlignment = HorizontalAlignment.Stretch, Control = dyn };
-                            this.layout.Items.Add(item);
-                        }
-                    });
+                                        down = false;
+                                        var dataObject = new Eto.Forms.DataObject();
+                                        var body = note.Body;
+                                        if (string.IsNullOrWhiteSpace(body)) return;
+                                        dataObject.SetData(System.Text.Encoding.UTF8.GetBytes(body), "text/plain");
+                                        this.DoDragDrop(dataObject, Eto.Forms.DragEffects.Copy);
+                                    }
+                                };
+                                btn.Click += (sender, e) =>
+                                {
+                                    using (NoteEditor editor = new NoteEditor(note.Title, note.Id))
+                                    {
+                                        editor.ShowModal(this);
+                                    }
+                                    Task.Run(() => GetNotes()).ConfigureAwait(false);
+                                };
+                                btn.Text = note.Title;
+                                dyn.Add(btn, true, false);
+                                var dyn2 = dyn;
+                                dyn2.Add(new Button((sender, e) =>
+                                {
+                                    if (MessageBox.Show("Delete Note " + note.Title + "?", MessageBoxButtons.YesNo, MessageBoxType.Question, MessageBoxDefaultButton.No) == DialogResult.Yes)
+                                    {
+                                        Task.Run(async () =>
+                                        {
+                                            HttpRequestMessage request2 = new HttpRequestMessage(HttpMethod.Delete, string.Format("{0}/api/note?id={1}", pref.ServerUrl.TrimEnd('/'), note.Id));
+                                            request2.Headers.Add("Authorization", "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(pref.Username + ":" + pref.Password)));
+                                            var response2 = await Client.SendAsync(request2);
+                                            response2.Dispose();
+                                            await GetNotes();
+                                        }).ConfigureAwait(false);
+                                    }
+                                })
+                                { Text = "Delete" });
+                                dyn.EndHorizontal();
+                                dyn.EndVertical();
+                                var item = new StackLayoutItem { HorizontalAlignment = HorizontalAlignment.Stretch, Control = dyn };
+                                this.layout.Items.Add(item);
+                            }
+                        });
+                    }
                 }
+            }
+            finally
+            {
+                loading.Release();
             }
         }
     }

@@ -74,8 +74,16 @@ namespace SimpleNotes
             {
                 var http = new HttpRequestMessage(HttpMethod.Get, $"{endpoint}/api/note?id={id}");
                 http.Headers.Add("Authorization", "Basic " + Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(username + ":" + password)));
-                var response = await MainActivity.Client.SendAsync(http);
-                var note = response.StatusCode == System.Net.HttpStatusCode.OK
+                // An unreachable server loads nothing, as a reply that is not OK does.
+                HttpResponseMessage? response = null;
+                try
+                {
+                    response = await MainActivity.Client.SendAsync(http);
+                }
+                catch (Exception ex) when (ex is HttpRequestException or TaskCanceledException)
+                {
+                }
+                var note = response?.StatusCode == System.Net.HttpStatusCode.OK
                     ? (await response.Content.ReadFromJsonAsync<_NoteResponse>())?.Note
                     : null;
                 if (note is not null)
@@ -131,13 +139,17 @@ namespace SimpleNotes
                 await fieldsRead.Task;
                 if (!(string.IsNullOrWhiteSpace(endpoint) || string.IsNullOrWhiteSpace(username) || string.IsNullOrWhiteSpace(password)))
                 {
-                    // The returned id replaces the captured one, so a later save from this screen
-                    // sends it.
-                    id = await Task.Run(() => SaveAsync(note));
-                    RunOnUiThread(() =>
+                    // A returned id replaces the captured one, so a later save from this screen
+                    // sends it. 0 means nothing was saved: the id stays and no toast is shown.
+                    var savedId = await Task.Run(() => SaveAsync(note));
+                    if (savedId > 0)
                     {
-                        Android.Widget.Toast.MakeText(this, "Saved Note", Android.Widget.ToastLength.Long)?.Show();
-                    });
+                        id = savedId;
+                        RunOnUiThread(() =>
+                        {
+                            Android.Widget.Toast.MakeText(this, "Saved Note", Android.Widget.ToastLength.Long)?.Show();
+                        });
+                    }
                 }
 
 

@@ -63,7 +63,7 @@ namespace SimpleNotes
                         if (result.StatusCode == System.Net.HttpStatusCode.OK)
                         {
                             var res2 = JsonConvert.DeserializeObject<_NoteResponse>(await result.Content.ReadAsStringAsync());
-                            id = res2?.Note?.Id ?? 0;
+                            id = res2?.Note?.Id ?? id;
                             await Eto.Forms.Application.Instance.InvokeAsync(() =>
                             {
                                 Eto.Forms.MessageBox.Show("Saved note", Eto.Forms.MessageBoxType.Information);

@@ -34,7 +34,8 @@ namespace SimpleNotes
             var path = GetPreferenceFilePath();
             if (File.Exists(path))
             {
-                return JsonConvert.DeserializeObject<PreferenceFile>(File.ReadAllText(path));
+                // An empty file or a JSON null gives no object, and then blank preferences.
+                return JsonConvert.DeserializeObject<PreferenceFile>(File.ReadAllText(path)) ?? new PreferenceFile();
             }
             return new PreferenceFile();
         }

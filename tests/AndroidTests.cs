@@ -77,6 +77,30 @@ public class AndroidTests : IDisposable
         app.WaitFor("[toast] Saved Note");
         var saved = Assert.Single(server.Notes());
         Assert.Equal((note.Id, "Final plan", "draft"), (saved.Id, saved.Title, saved.Body));
+        // Once the note is deleted elsewhere the server rejects each save: no toast, and no new note.
+        server.Delete(note.Id);
+        var mark = app.Count;
+        app.Send("menu save_note");
+        app.Send("menu save_note");
+        Thread.Sleep(1000);
+        Assert.False(app.Printed("[toast]", mark));
+        Assert.Empty(server.Notes());
+    }
+
+    [Fact]
+    public void AnUnreachableServerStopsTheSpinnerAndLeavesANoteBlankAndTheAppRunning()
+    {
+        server.Add("Plan", "draft");
+        Settings(server.Url);
+        app.Screen(["  listview_note_TextView: Plan"]);
+        server.Dispose();
+        app.Send("pull swipeRefreshLayout");
+        app.Screen(["swipeRefreshLayout", "  listview_note_TextView: Plan"]);
+        app.Send("click delete_note");
+        app.WaitFor("[dialog] Delete Note?: Yes No");
+        app.Send("press Yes");
+        app.Send("click listview_note_TextView");
+        app.Screen(["[screen] Note", "note_title: ", "note_body: "]);
     }
 
     [Fact]

@@ -43,6 +43,11 @@ public class DesktopTests : IDisposable
         server.Add("Later", "");
         app.Send("click Refresh 2");
         app.Screen(["LinkButton: Later"]);
+        // Two loads that overlap still show each note once.
+        app.Send("click Refresh");
+        app.Send("click Refresh");
+        Thread.Sleep(1000);
+        Assert.Single(app.Screen(["LinkButton: Later"]), "LinkButton: Later");
     }
 
     [Fact]
@@ -99,6 +104,8 @@ public class DesktopTests : IDisposable
     public void PreferencesAreSavedAndTheListReloadsFromAUrlWithATrailingSlash()
     {
         server.Add("Remote", "");
+        // An empty preferences file counts as blank preferences.
+        File.WriteAllText(Path.Combine(config, "simplenotesconfig.json"), "");
         var app = this.app = new App("desktop", "SimpleNotes.dll", config: config);
         app.Send("click Preferences...");
         app.Screen(["[window] Preferences", "TextBox: ", "PasswordBox: "]);

@@ -49,6 +49,9 @@ class App : IDisposable
         return null;
     }, $"no screen with {string.Join(", ", expected)} and without {string.Join(", ", absent)}")!;
 
+    /// <summary>Whether a printed line from line number from on contains text.</summary>
+    public bool Printed(string text, int from) { lock (lines) return lines.Skip(from).Any(l => l.Contains(text)); }
+
     public bool Exited() => process.WaitForExit(15000);
 
     static T Until<T>(Func<T> attempt, string failure)
@@ -95,6 +98,8 @@ class Server : IDisposable
 
     public Note Add(string title, string body) =>
         client.PostAsJsonAsync("/api/note", new Note { Title = title, Body = body }).Result.Content.ReadFromJsonAsync<_NoteResponse>().Result!.Note;
+
+    public void Delete(long id) => client.DeleteAsync($"/api/note?id={id}").Wait();
 
     public List<Note> Notes() => client.GetFromJsonAsync<_NotesResponse>("/api/note").Result!.Notes;
 
