@@ -106,10 +106,10 @@ namespace SimpleNotes
 
             // One permit, so the startup load, pull-to-refresh and reloads after a child screen
             // run one at a time and adapters are swapped in the order fetched.
-            var slim = new SemaphoreSlim(1, 1);
+            var loading = new SemaphoreSlim(1, 1);
             async Task items()
             {
-                await slim.WaitAsync();
+                await loading.WaitAsync();
                 try
                 {
                     Console.WriteLine("ready to fetch");
@@ -161,10 +161,10 @@ namespace SimpleNotes
                                                 // Equals override, so Remove matches that same
                                                 // instance, which the adapter's array shares with
                                                 // this list.
-                                                var nn = sender as Note;
-                                                if (nn != null)
+                                                var note = sender as Note;
+                                                if (note != null)
                                                 {
-                                                    notes.Notes.Remove(nn);
+                                                    notes.Notes.Remove(note);
                                                 }
                                                 // A new adapter is needed because NoteAdapter copies
                                                 // the list into an array. Handlers belong to one
@@ -201,7 +201,7 @@ namespace SimpleNotes
                 }
                 finally
                 {
-                    slim.Release();
+                    loading.Release();
                 }
             }
 
@@ -260,14 +260,14 @@ namespace SimpleNotes
             this.notes = notes.ToArray();
         }
 
-        public void InvokeDeleteNote(Note n, long note)
+        public void InvokeDeleteNote(Note note, long id)
         {
-            DeleteNote?.Invoke(n, note);
+            DeleteNote?.Invoke(note, id);
         }
 
-        public void InvokeLaunchNode(Note n, long note)
+        public void InvokeLaunchNote(Note note, long id)
         {
-            LaunchNote?.Invoke(n, note);
+            LaunchNote?.Invoke(note, id);
         }
 
         public override int ItemCount => notes.Length;
@@ -325,7 +325,7 @@ namespace SimpleNotes
                 }
                 itemView.Click += (s, e) =>
                 {
-                    adapter.InvokeLaunchNode(item, item.Id);
+                    adapter.InvokeLaunchNote(item, item.Id);
                 };
             }
         }
