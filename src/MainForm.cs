@@ -106,10 +106,10 @@ namespace SimpleNotes
                 if (!pref.HasValue) return;
                 HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, pref.ServerUrl.TrimEnd('/') + "/api/note");
                 request.Headers.Add("Authorization", "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(pref.Username + ":" + pref.Password)));
-                var x = await Client.SendAsync(request);
-                if (x.IsSuccessStatusCode)
+                var response = await Client.SendAsync(request);
+                if (response.IsSuccessStatusCode)
                 {
-                    var cont = await x.Content.ReadAsStringAsync();
+                    var cont = await response.Content.ReadAsStringAsync();
                     var notes = Newtonsoft.Json.JsonConvert.DeserializeObject<_NotesResponse>(cont);
                     if (notes != null && notes.Success)
                     {
@@ -152,8 +152,7 @@ namespace SimpleNotes
                                 };
                                 btn.Text = note.Title;
                                 dyn.Add(btn, true, false);
-                                var dyn2 = dyn;
-                                dyn2.Add(new Button((sender, e) =>
+                                dyn.Add(new Button((sender, e) =>
                                 {
                                     if (MessageBox.Show("Delete Note " + note.Title + "?", MessageBoxButtons.YesNo, MessageBoxType.Question, MessageBoxDefaultButton.No) == DialogResult.Yes)
                                     {

@@ -36,8 +36,8 @@ namespace SimpleNotes
                 if (!pref.HasValue) return;
                 HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, string.Format("{0}/api/note?id={1}", pref.ServerUrl.TrimEnd('/'), id));
                 request.Headers.Add("Authorization", "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(pref.Username + ":" + pref.Password)));
-                var x = await MainForm.Client.SendAsync(request);
-                Note note = x.StatusCode==System.Net.HttpStatusCode.OK ? Newtonsoft.Json.JsonConvert.DeserializeObject<_NoteResponse>(await x.Content.ReadAsStringAsync())?.Note : null;
+                var response = await MainForm.Client.SendAsync(request);
+                Note note = response.StatusCode==System.Net.HttpStatusCode.OK ? Newtonsoft.Json.JsonConvert.DeserializeObject<_NoteResponse>(await response.Content.ReadAsStringAsync())?.Note : null;
                 await Eto.Forms.Application.Instance.InvokeAsync(() =>
                 {
                     if (note != null)
@@ -62,8 +62,8 @@ namespace SimpleNotes
                         var result = await MainForm.Client.SendAsync(request);
                         if (result.StatusCode == System.Net.HttpStatusCode.OK)
                         {
-                            var res2 = JsonConvert.DeserializeObject<_NoteResponse>(await result.Content.ReadAsStringAsync());
-                            id = res2?.Note?.Id ?? id;
+                            var saved = JsonConvert.DeserializeObject<_NoteResponse>(await result.Content.ReadAsStringAsync());
+                            id = saved?.Note?.Id ?? id;
                             await Eto.Forms.Application.Instance.InvokeAsync(() =>
                             {
                                 Eto.Forms.MessageBox.Show("Saved note", Eto.Forms.MessageBoxType.Information);
